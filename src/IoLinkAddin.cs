@@ -41,7 +41,11 @@ namespace IoLink
             /// <returns>the task data?</returns>
             public override Task OnConnected()
             {
-                AV2Hub.ConnectedUser.Ids.Add(Context.ConnectionId);
+                lock (AV2Hub.ConnectedUser.Ids)
+                {
+                    AV2Hub.ConnectedUser.Ids.Add(Context.ConnectionId);
+                }
+
                 Console.WriteLine("OnConnected " + Context.ConnectionId);
                 ConnectionCountChanged?.Invoke(this, new EventArgs());
                 return base.OnConnected();
@@ -54,7 +58,11 @@ namespace IoLink
             /// <returns>the task data?</returns>
             public override Task OnDisconnected(bool stopCalled)
             {
-                AV2Hub.ConnectedUser.Ids.Remove(Context.ConnectionId);
+                lock (AV2Hub.ConnectedUser.Ids)
+                {
+                    AV2Hub.ConnectedUser.Ids.Remove(Context.ConnectionId);
+                }
+
                 Console.WriteLine("OnDisconnected {0} {1}", stopCalled,Context.ConnectionId);
                 ConnectionCountChanged?.Invoke(this, new EventArgs());
                 return base.OnDisconnected(stopCalled);
@@ -62,8 +70,12 @@ namespace IoLink
 
             public override Task OnReconnected()
             {
-                AV2Hub.ConnectedUser.Ids.Remove(Context.ConnectionId);
-                AV2Hub.ConnectedUser.Ids.Add(Context.ConnectionId);
+                lock (AV2Hub.ConnectedUser.Ids)
+                {
+                    AV2Hub.ConnectedUser.Ids.Remove(Context.ConnectionId);
+                    AV2Hub.ConnectedUser.Ids.Add(Context.ConnectionId);
+                }
+
                 ConnectionCountChanged?.Invoke(this, new EventArgs());
                 return base.OnReconnected();
             }
@@ -79,13 +91,14 @@ namespace IoLink
 
             public string GetExperimentFile(string filePath)
             {
-                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                if (!File.Exists(filePath))
+                var baseFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                var fullPath = Path.GetFullPath(Path.Combine(baseFolder, filePath));
+                if (!fullPath.StartsWith(baseFolder, StringComparison.OrdinalIgnoreCase) || !File.Exists(fullPath))
                 {
                     return "File does not exist";
                 }
 
-                return File.ReadAllText(filePath);
+                return File.ReadAllText(fullPath);
             }
 
             public string GetPatternById(int id)
@@ -183,7 +196,7 @@ namespace IoLink
                 }
                 catch (Exception e)
                 {
-                    MessageBox.Show($"Could not call method {name}: {e}");
+                    Task.Run(() => MessageBox.Show($"Could not call method {name}: {e}"));
                     return $"Could not call method {name}: {e}";
                 }
             }
@@ -317,7 +330,11 @@ namespace IoLink
             {
                 _state.ServerIsActive = false;
                 this._webapp?.Dispose();
-                AV2Hub.ConnectedUser.Ids.Clear();
+                lock (AV2Hub.ConnectedUser.Ids)
+                {
+                    AV2Hub.ConnectedUser.Ids.Clear();
+                }
+
                 _state.NotifyPropertyChanged("ConnectionCount");
                 _state.Status = "Server stopped";
             }

@@ -1,5 +1,6 @@
 namespace IoLink.Tests
 {
+    using System;
     using System.IO;
     using System.Threading.Tasks;
     using Microsoft.AspNet.SignalR.Hubs;
@@ -30,20 +31,25 @@ namespace IoLink.Tests
             Assert.Equal(3, changes);
         }
 
-        /// <summary>A client reads an experiment file, or learns that there is none.</summary>
+        /// <summary>A client reads an experiment file in the application data folder, and no file outside it.</summary>
         [Fact]
-        public void GetExperimentFileReturnsTheTextOrSaysThereIsNoFile()
+        public void GetExperimentFileReadsOnlyFilesInTheApplicationDataFolder()
         {
             var hub = new IoLinkAddin.AV2Hub();
-            var path = Path.GetTempFileName();
+            var folder = Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)).FullName;
+            var path = Path.Combine(folder, Path.GetRandomFileName());
+            var outside = Path.GetTempFileName();
             File.WriteAllText(path, "experiment");
+            File.WriteAllText(outside, "outside");
             try
             {
                 Assert.Equal("experiment", hub.GetExperimentFile(path));
+                Assert.Equal("File does not exist", hub.GetExperimentFile(outside));
             }
             finally
             {
                 File.Delete(path);
+                File.Delete(outside);
             }
 
             Assert.Equal("File does not exist", hub.GetExperimentFile(path));
